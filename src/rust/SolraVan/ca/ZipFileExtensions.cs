@@ -1,0 +1,28 @@
+using System.IO;
+using System.IO.Compression;
+
+namespace ca
+{
+    // net48's ZipFile has no ExtractToDirectory(source, destination, overwriteFiles) as MainForm calls it.
+    public static class ZipFileExtensions
+    {
+        extension(ZipFile)
+        {
+            public static void ExtractToDirectory(string sourceArchiveFileName, string destinationDirectoryName, bool overwriteFiles)
+            {
+                using var archive = ZipFile.OpenRead(sourceArchiveFileName);
+                foreach (var entry in archive.Entries)
+                {
+                    var path = Path.Combine(destinationDirectoryName, entry.FullName);
+                    if (entry.Name.Length == 0)
+                    {
+                        Directory.CreateDirectory(path);
+                        continue;
+                    }
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    entry.ExtractToFile(path, overwriteFiles);
+                }
+            }
+        }
+    }
+}
