@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.ExceptionServices;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -49,6 +50,9 @@ namespace SolraVan.Tests
         // A file of the zip that the bucket answers for the mod, at its path inside the zip.
         public void ModFile(string mod, string pathInZip) =>
             Write(Path.Combine(Root, "r2", "solravan-mods", Strings.bM(), mod, pathInZip), mod);
+
+        public string Version(string mod) =>
+            JsonDocument.Parse(File.ReadAllText(VersionsFile)).RootElement.GetProperty("mods").GetProperty(mod).GetProperty("version").GetString();
 
         public static void Write(string path, string text)
         {
