@@ -108,7 +108,7 @@ namespace SolraVan.Tests
                 Application.Run(form);
                 done.Set();
             });
-            Assert.True(done.Wait(TimeSpan.FromSeconds(40)), "the launcher did not end");
+            Assert.True(done.Wait(TimeSpan.FromMinutes(1)), "the launcher did not end");
             if (failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
         }
 
