@@ -40,7 +40,7 @@ namespace SolraVan.Tests
             bar.Drag(5, 50);
             Assert.Equal((48, 1), (bar.Value, raised));
 
-            bar.Click(2);
+            bar.ClickTrack(2);
             Assert.Equal((38, 2), (bar.Value, raised));
 
             bar.Wheel(-120);
@@ -56,7 +56,7 @@ namespace SolraVan.Tests
                 OnMouseUp(At(toY));
             }
 
-            public void Click(int y)
+            public void ClickTrack(int y)
             {
                 OnMouseDown(At(y));
                 OnMouseUp(At(y));
