@@ -1,4 +1,6 @@
 using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using ca;
 using Xunit;
@@ -86,6 +88,27 @@ namespace SolraVan.Tests
             });
 
             Assert.Equal(new[] { Strings.bt(), Strings.be() }, launcher.Dialogs);
+        }
+
+        [Fact]
+        public void WithoutTheGameFolderTheUpdateCheckAndInstallGiveTheButtonsBack()
+        {
+            using var launcher = new Launcher(withGame: false);
+            launcher.Manifest("\"EmberCore\": {\"version\": \"1\"}");
+            launcher.Serve();
+
+            launcher.Run(async form =>
+            {
+                var install = Launcher.Find<Button>(form, Strings.z());
+                await Launcher.Until(() => install.Enabled);
+                // The check that logRefreshTimer runs every minute.
+                await (Task)typeof(MainForm).GetMethod("CheckModUpdatesAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                await Launcher.Until(() => install.Enabled);
+                install.PerformClick();
+                await Launcher.Until(() => install.Enabled && !Launcher.Find<ProgressBar>(form, Strings.Z()).Visible);
+            });
+
+            Assert.Equal(new[] { Strings.am() }, launcher.Dialogs);
         }
 
         [Fact]

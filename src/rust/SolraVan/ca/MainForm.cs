@@ -937,6 +937,10 @@ namespace SolraVan
                 if (!Directory.Exists(gameDir))
                 {
                     MessageBox.Show(Strings.bC() + gameDir + Strings.bc(), Strings.am(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    progressBar.Visible = false;
+                    btnRefresh.Enabled = true;
+                    SetButtonStyle(btnRefresh, BtnPositive, BtnDefaultDisabled);
+                    RefreshModStatus();
                     return;
                 }
 
@@ -1189,6 +1193,7 @@ namespace SolraVan
                 if (!Directory.Exists(gameDir))
                 {
                     Log(Strings.bU());
+                    Invoke(new Action(AbortDownloadProgress));
                     return;
                 }
 
