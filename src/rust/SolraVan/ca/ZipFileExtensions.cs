@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.IO.Compression;
 
@@ -11,9 +12,12 @@ namespace ca
             public static void ExtractToDirectory(string sourceArchiveFileName, string destinationDirectoryName, bool overwriteFiles)
             {
                 using var archive = ZipFile.OpenRead(sourceArchiveFileName);
+                var root = Path.GetFullPath(destinationDirectoryName).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 foreach (var entry in archive.Entries)
                 {
-                    var path = Path.Combine(destinationDirectoryName, entry.FullName);
+                    var path = Path.GetFullPath(Path.Combine(root, entry.FullName));
+                    if (!path.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+                        throw new IOException("The zip entry " + entry.FullName + " would be extracted outside " + root);
                     if (entry.Name.Length == 0)
                     {
                         Directory.CreateDirectory(path);
