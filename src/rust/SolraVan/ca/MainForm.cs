@@ -937,10 +937,9 @@ namespace SolraVan
                 if (!Directory.Exists(gameDir))
                 {
                     MessageBox.Show(Strings.bC() + gameDir + Strings.bc(), Strings.am(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    progressBar.Visible = false;
                     btnRefresh.Enabled = true;
                     SetButtonStyle(btnRefresh, BtnPositive, BtnDefaultDisabled);
-                    RefreshModStatus();
+                    AbortDownloadProgress();
                     return;
                 }
 
