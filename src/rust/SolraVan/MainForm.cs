@@ -72,9 +72,9 @@ namespace SolraVan
         private ImageOverlayForm statusFrameOverlayForm;
         private PictureBox pictureBoxLogo;
         private ProgressBar progressBar;
+        private Button btnInstall;
         private Button btnPlay;
-        private Button btnRefresh;
-        private Button btnOpenFolder;
+        private Button btnDisableMods;
         private FormWindowState lastWindowState = FormWindowState.Normal;
 
         public MainForm()
@@ -406,7 +406,7 @@ namespace SolraVan
                 TabIndex = 5
             };
 
-            btnPlay = new Button
+            btnInstall = new Button
             {
                 Text = Strings.aA(),
                 Location = new Point(14, 598),
@@ -421,22 +421,22 @@ namespace SolraVan
                 Name = Strings.z(),
                 TabIndex = 2
             };
-            btnPlay.FlatAppearance.BorderSize = 0;
-            btnPlay.Click += BtnPlay_Click;
-            btnPlay.MouseEnter += (s, e) =>
+            btnInstall.FlatAppearance.BorderSize = 0;
+            btnInstall.Click += BtnInstall_Click;
+            btnInstall.MouseEnter += (s, e) =>
             {
-                if (btnPlay.Enabled)
+                if (btnInstall.Enabled)
                 {
-                    btnPlay.BackColor = Color.FromArgb(180, 140, 80);
-                    btnPlay.ForeColor = Color.FromArgb(245, 230, 200);
+                    btnInstall.BackColor = Color.FromArgb(180, 140, 80);
+                    btnInstall.ForeColor = Color.FromArgb(245, 230, 200);
                 }
             };
-            btnPlay.MouseLeave += (s, e) =>
+            btnInstall.MouseLeave += (s, e) =>
             {
-                if (btnPlay.Enabled) { btnPlay.BackColor = Color.FromArgb(200, 160, 95); btnPlay.ForeColor = Color.FromArgb(245, 230, 200); }
+                if (btnInstall.Enabled) { btnInstall.BackColor = Color.FromArgb(200, 160, 95); btnInstall.ForeColor = Color.FromArgb(245, 230, 200); }
             };
 
-            btnRefresh = new Button
+            btnPlay = new Button
             {
                 Text = Strings.aB(),
                 Location = new Point(336, 598),
@@ -451,18 +451,18 @@ namespace SolraVan
                 Name = Strings.aa(),
                 TabIndex = 3
             };
-            btnRefresh.FlatAppearance.BorderSize = 0;
-            btnRefresh.Click += BtnRefresh_Click;
-            btnRefresh.MouseEnter += (s, e) =>
+            btnPlay.FlatAppearance.BorderSize = 0;
+            btnPlay.Click += BtnPlay_Click;
+            btnPlay.MouseEnter += (s, e) =>
             {
-                if (btnRefresh.Enabled) { btnRefresh.BackColor = Color.FromArgb(95, 122, 68); btnRefresh.ForeColor = Color.FromArgb(245, 230, 200); }
+                if (btnPlay.Enabled) { btnPlay.BackColor = Color.FromArgb(95, 122, 68); btnPlay.ForeColor = Color.FromArgb(245, 230, 200); }
             };
-            btnRefresh.MouseLeave += (s, e) =>
+            btnPlay.MouseLeave += (s, e) =>
             {
-                if (btnRefresh.Enabled) { btnRefresh.BackColor = Color.FromArgb(111, 138, 79); btnRefresh.ForeColor = Color.FromArgb(245, 230, 200); }
+                if (btnPlay.Enabled) { btnPlay.BackColor = Color.FromArgb(111, 138, 79); btnPlay.ForeColor = Color.FromArgb(245, 230, 200); }
             };
 
-            btnOpenFolder = new Button
+            btnDisableMods = new Button
             {
                 Text = Strings.aC(),
                 Location = new Point(673, 598),
@@ -478,22 +478,22 @@ namespace SolraVan
                 Name = Strings.ab(),
                 TabIndex = 4
             };
-            btnOpenFolder.FlatAppearance.BorderSize = 0;
-            btnOpenFolder.Click += BtnOpenFolder_Click;
-            btnOpenFolder.MouseEnter += (s, e) =>
+            btnDisableMods.FlatAppearance.BorderSize = 0;
+            btnDisableMods.Click += BtnDisableMods_Click;
+            btnDisableMods.MouseEnter += (s, e) =>
             {
-                if (btnOpenFolder.Enabled)
+                if (btnDisableMods.Enabled)
                 {
-                    btnOpenFolder.BackColor = Color.FromArgb(147, 75, 47);
-                    btnOpenFolder.ForeColor = Color.FromArgb(245, 230, 200);
+                    btnDisableMods.BackColor = Color.FromArgb(147, 75, 47);
+                    btnDisableMods.ForeColor = Color.FromArgb(245, 230, 200);
                 }
             };
-            btnOpenFolder.MouseLeave += (s, e) =>
+            btnDisableMods.MouseLeave += (s, e) =>
             {
-                if (btnOpenFolder.Enabled)
+                if (btnDisableMods.Enabled)
                 {
-                    btnOpenFolder.BackColor = Color.FromArgb(168, 90, 58);
-                    btnOpenFolder.ForeColor = Color.FromArgb(245, 230, 200);
+                    btnDisableMods.BackColor = Color.FromArgb(168, 90, 58);
+                    btnDisableMods.ForeColor = Color.FromArgb(245, 230, 200);
                 }
             };
 
@@ -521,9 +521,9 @@ namespace SolraVan
             titleBarPanel.Controls.Add(lblTitle);
             logPanel.Controls.Add(logScrollBar);
             logPanel.Controls.Add(txtStatus);
-            Controls.Add(btnOpenFolder);
-            Controls.Add(btnRefresh);
+            Controls.Add(btnDisableMods);
             Controls.Add(btnPlay);
+            Controls.Add(btnInstall);
             Controls.Add(progressBar);
             Controls.Add(logPanel);
             Controls.Add(lblEmberlight);
@@ -546,7 +546,7 @@ namespace SolraVan
         private void MainForm_Resize(object sender, EventArgs e)
         {
             Invalidate();
-            CenterRefreshButton();
+            CenterPlayButton();
             CenterLogPanel();
             HandleWindowStateChange();
             ApplyWindowState();
@@ -582,11 +582,11 @@ namespace SolraVan
             logScrollBar.SetValue(currentFirst, false);
         }
 
-        private void CenterRefreshButton()
+        private void CenterPlayButton()
         {
-            if (btnRefresh == null) return;
-            var newLeft = Math.Max(0, (this.ClientSize.Width - btnRefresh.Width) / 2);
-            btnRefresh.Left = newLeft;
+            if (btnPlay == null) return;
+            var newLeft = Math.Max(0, (this.ClientSize.Width - btnPlay.Width) / 2);
+            btnPlay.Left = newLeft;
         }
 
         private void CenterLogPanel()
@@ -767,11 +767,11 @@ namespace SolraVan
                     Invoke(new Action(() =>
                     {
                         txtStatus.Text = Strings.BG() + string.Join(Strings.Bf(), modNames) + Strings.BS();
+                        btnInstall.Enabled = false;
                         btnPlay.Enabled = false;
-                        btnRefresh.Enabled = false;
-                        btnOpenFolder.Enabled = false;
-                        SetButtonStyle(btnPlay, BtnDefault, BtnDefaultDisabled);
-                        SetButtonStyle(btnOpenFolder, BtnDestructive, BtnDefaultDisabled);
+                        btnDisableMods.Enabled = false;
+                        SetButtonStyle(btnInstall, BtnDefault, BtnDefaultDisabled);
+                        SetButtonStyle(btnDisableMods, BtnDestructive, BtnDefaultDisabled);
                     }));
                     Log(Strings.Bx());
                     await DownloadModsAsync(modNames, manifest);
@@ -880,12 +880,12 @@ namespace SolraVan
                 var needsUpdate = missingMods.Count > 0 || outdatedMods.Count > 0;
                 var hasOldMods = Directory.Exists(Path.Combine(gameDir, Strings.ar()));
 
-                btnPlay.Enabled = needsUpdate;
-                btnRefresh.Enabled = true;
-                btnOpenFolder.Enabled = !needsUpdate && missingMods.Count == 0;
+                btnInstall.Enabled = needsUpdate;
+                btnPlay.Enabled = true;
+                btnDisableMods.Enabled = !needsUpdate && missingMods.Count == 0;
 
-                SetButtonStyle(btnPlay, BtnDefault, BtnDefaultDisabled);
-                SetButtonStyle(btnOpenFolder, BtnDestructive, BtnDefaultDisabled);
+                SetButtonStyle(btnInstall, BtnDefault, BtnDefaultDisabled);
+                SetButtonStyle(btnDisableMods, BtnDestructive, BtnDefaultDisabled);
 
                 if (!needsUpdate)
                 {
@@ -914,22 +914,22 @@ namespace SolraVan
             catch (Exception ex)
             {
                 Log(Strings.bB() + ex.Message);
+                btnInstall.Enabled = true;
                 btnPlay.Enabled = true;
-                btnRefresh.Enabled = true;
             }
         }
 
-        private async void BtnPlay_Click(object sender, EventArgs e)
+        private async void BtnInstall_Click(object sender, EventArgs e)
         {
             isBusy = true;
             try
             {
+                btnInstall.Enabled = false;
                 btnPlay.Enabled = false;
-                btnRefresh.Enabled = false;
-                btnOpenFolder.Enabled = false;
-                SetButtonStyle(btnPlay, BtnDefault, BtnDefaultDisabled);
-                SetButtonStyle(btnRefresh, BtnPositive, BtnDefaultDisabled);
-                SetButtonStyle(btnOpenFolder, BtnDestructive, BtnDefaultDisabled);
+                btnDisableMods.Enabled = false;
+                SetButtonStyle(btnInstall, BtnDefault, BtnDefaultDisabled);
+                SetButtonStyle(btnPlay, BtnPositive, BtnDefaultDisabled);
+                SetButtonStyle(btnDisableMods, BtnDestructive, BtnDefaultDisabled);
                 progressBar.Visible = true;
                 progressBar.Style = ProgressBarStyle.Marquee;
                 Log(Strings.bb());
@@ -937,8 +937,8 @@ namespace SolraVan
                 if (!Directory.Exists(gameDir))
                 {
                     MessageBox.Show(Strings.bC() + gameDir + Strings.bc(), Strings.am(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    btnRefresh.Enabled = true;
-                    SetButtonStyle(btnRefresh, BtnPositive, BtnDefaultDisabled);
+                    btnPlay.Enabled = true;
+                    SetButtonStyle(btnPlay, BtnPositive, BtnDefaultDisabled);
                     AbortDownloadProgress();
                     return;
                 }
@@ -1174,8 +1174,8 @@ namespace SolraVan
                 progressBar.Visible = false;
                 Log(Strings.au() + ex.Message);
                 MessageBox.Show(Strings.bT() + ex.Message, Strings.bt(), MessageBoxButtons.OK, MessageBoxIcon.Error);
-                btnRefresh.Enabled = true;
-                SetButtonStyle(btnRefresh, BtnPositive, BtnDefaultDisabled);
+                btnPlay.Enabled = true;
+                SetButtonStyle(btnPlay, BtnPositive, BtnDefaultDisabled);
                 RefreshModStatus();
             }
             finally
@@ -1505,7 +1505,7 @@ namespace SolraVan
         private void MainForm_Shown(object sender, EventArgs e)
         {
             LoadOverlayImages();
-            CenterRefreshButton();
+            CenterPlayButton();
             CenterLogPanel();
             LoadStatusFrameImage();
             UpdateOverlayPosition();
@@ -1692,7 +1692,7 @@ namespace SolraVan
             return new Size(Math.Max(1, width), Math.Max(1, height));
         }
 
-        private void BtnRefresh_Click(object sender, EventArgs e)
+        private void BtnPlay_Click(object sender, EventArgs e)
         {
             try
             {
@@ -1722,7 +1722,7 @@ namespace SolraVan
             }
         }
 
-        private void BtnOpenFolder_Click(object sender, EventArgs e)
+        private void BtnDisableMods_Click(object sender, EventArgs e)
         {
             try
             {

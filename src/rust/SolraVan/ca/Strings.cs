@@ -31,11 +31,11 @@ namespace ca
         public static string Y() => "txtStatus";
         public static string y() => "Checking the game and its mods...";
         public static string Z() => "progressBar";
-        public static string z() => "btnPlay";
+        public static string z() => "btnInstall";
         public static string aA() => "Install";
-        public static string aa() => "btnRefresh";
+        public static string aa() => "btnPlay";
         public static string aB() => "Play";
-        public static string ab() => "btnOpenFolder";
+        public static string ab() => "btnDisableMods";
         public static string aC() => "Disable mods";
         public static string ac() => "MainForm";
 
