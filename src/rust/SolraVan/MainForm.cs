@@ -1184,7 +1184,7 @@ namespace SolraVan
             }
         }
 
-        private async Task DownloadModsAsync(List<string> modNames, ModManifest localManifest)
+        private async Task DownloadModsAsync(List<string> modNames, ModManifest manifest)
         {
             isBusy = true;
             try
@@ -1307,7 +1307,7 @@ namespace SolraVan
                     Directory.Delete(tempDir, true);
                     File.Delete(zipPath);
 
-                    await UpdateManifestEntryAsync(mod, localManifest);
+                    await UpdateManifestEntryAsync(mod, manifest);
                     Log(Strings.bq() + mod + Strings.bR());
                 }
 
