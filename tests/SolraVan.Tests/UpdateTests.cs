@@ -101,7 +101,7 @@ namespace SolraVan.Tests
             {
                 var install = Launcher.Find<Button>(form, Strings.z());
                 await Launcher.Until(() => install.Enabled);
-                // The check that logRefreshTimer runs every minute.
+                // The check that updateCheckTimer runs every minute.
                 await (Task)typeof(MainForm).GetMethod("CheckModUpdatesAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
                 await Launcher.Until(() => install.Enabled);
                 install.PerformClick();

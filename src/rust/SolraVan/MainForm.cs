@@ -36,7 +36,7 @@ namespace SolraVan
         private readonly string newModsDir;
         private readonly string localVersionsFile;
         private readonly System.Net.Http.HttpClient httpClient;
-        private System.Windows.Forms.Timer logRefreshTimer;
+        private System.Windows.Forms.Timer updateCheckTimer;
         private static readonly Color BgColor = Color.FromArgb(33, 27, 20);
         private static readonly Color ChromeColor = Color.FromArgb(28, 22, 16);
         private static readonly Color ChromeTextColor = Color.FromArgb(245, 230, 200);
@@ -135,10 +135,10 @@ namespace SolraVan
 
             _ = CheckModUpdatesAsync();
 
-            logRefreshTimer = new System.Windows.Forms.Timer();
-            logRefreshTimer.Interval = 60000;
-            logRefreshTimer.Tick += async (s, e) => { await CheckModUpdatesAsync(); };
-            logRefreshTimer.Start();
+            updateCheckTimer = new System.Windows.Forms.Timer();
+            updateCheckTimer.Interval = 60000;
+            updateCheckTimer.Tick += async (s, e) => { await CheckModUpdatesAsync(); };
+            updateCheckTimer.Start();
 
             RefreshModStatus();
         }
@@ -214,8 +214,8 @@ namespace SolraVan
 
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
-            logRefreshTimer?.Stop();
-            logRefreshTimer?.Dispose();
+            updateCheckTimer?.Stop();
+            updateCheckTimer?.Dispose();
             httpClient?.Dispose();
             r2Service?.Dispose();
             base.OnFormClosed(e);
