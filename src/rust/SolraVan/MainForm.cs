@@ -57,7 +57,7 @@ namespace SolraVan
         private Button btnMinimize;
         private Button btnClose;
         private Label lblStatus;
-        private PictureBox lblEmberlight;
+        private PictureBox pictureBoxEmberlight;
         private Panel logPanel;
         private RichTextBox txtStatus;
         private DarkVScrollBar logScrollBar;
@@ -329,7 +329,7 @@ namespace SolraVan
                 TabIndex = 0
             };
 
-            lblEmberlight = new PictureBox
+            pictureBoxEmberlight = new PictureBox
             {
                 BackColor = Color.Transparent,
                 Size = new Size(395, 54),
@@ -526,7 +526,7 @@ namespace SolraVan
             Controls.Add(btnInstall);
             Controls.Add(progressBar);
             Controls.Add(logPanel);
-            Controls.Add(lblEmberlight);
+            Controls.Add(pictureBoxEmberlight);
             Controls.Add(pictureBoxLogo);
             Controls.Add(lblStatus);
             Controls.Add(titleBarPanel);
@@ -1510,7 +1510,7 @@ namespace SolraVan
             LoadStatusFrameImage();
             UpdateOverlayPosition();
             LoadLogoImage();
-            lblEmberlight.Visible = false;
+            pictureBoxEmberlight.Visible = false;
         }
 
         private void LoadOverlayImages()
@@ -1542,8 +1542,8 @@ namespace SolraVan
                 using var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
                 using var image = System.Drawing.Image.FromStream(fs);
                 statusFrameImage = new Bitmap(image);
-                lblEmberlight.Image = statusFrameImage;
-                lblEmberlight.Size = statusFrameImage.Size;
+                pictureBoxEmberlight.Image = statusFrameImage;
+                pictureBoxEmberlight.Size = statusFrameImage.Size;
                 InitializeStatusFrameOverlay();
             }
             catch

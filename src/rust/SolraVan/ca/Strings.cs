@@ -23,7 +23,7 @@ namespace ca
         public static string t() => "";
         public static string T() => "lblVersion";
         public static string V() => "lblStatus";
-        public static string v() => "lblEmberlight";
+        public static string v() => "pictureBoxEmberlight";
         public static string W() => "pictureBoxLogo";
         public static string w() => "logPanel";
         public static string X() => "logScrollBar";
