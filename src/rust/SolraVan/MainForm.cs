@@ -598,7 +598,7 @@ namespace SolraVan
             LayoutLogPanel();
         }
 
-        private void UpdateOverlayPosition()
+        private void UpdateStatusFrameOverlayPosition()
         {
             if (statusFrameImage == null || statusFrameOverlayForm == null || statusFrameOverlayForm.IsDisposed) return;
 
@@ -1508,7 +1508,7 @@ namespace SolraVan
             CenterPlayButton();
             CenterLogPanel();
             LoadStatusFrameImage();
-            UpdateOverlayPosition();
+            UpdateStatusFrameOverlayPosition();
             LoadLogoImage();
             pictureBoxEmberlight.Visible = false;
         }
@@ -1778,7 +1778,7 @@ namespace SolraVan
             UpdateChatOverlayPosition();
             UpdateGroupMeOverlayPosition();
             UpdateGroupDiscordOverlayPosition();
-            UpdateOverlayPosition();
+            UpdateStatusFrameOverlayPosition();
         }
 
         private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
