@@ -254,7 +254,7 @@ namespace SolraVan
             lblTitle = new Label
             {
                 Text = Strings.A(),
-                ForeColor = Color.FromArgb(245, 230, 200),
+                ForeColor = ChromeTextColor,
                 Font = new Font(Strings.U(), 9f),
                 AutoSize = true,
                 Location = new Point(10, 9),
@@ -376,10 +376,10 @@ namespace SolraVan
 
             txtStatus = new RichTextBox
             {
-                BackColor = Color.FromArgb(38, 30, 22),
+                BackColor = LogBackground,
                 BorderStyle = BorderStyle.None,
                 Font = new Font(Strings.x(), 9f),
-                ForeColor = Color.FromArgb(210, 195, 165),
+                ForeColor = ChromeMutedColor,
                 Location = new Point(0, 0),
                 Size = new Size(568, 310),
                 ReadOnly = true,
@@ -411,8 +411,8 @@ namespace SolraVan
                 Text = Strings.aA(),
                 Location = new Point(14, 598),
                 Size = new Size(140, 46),
-                BackColor = Color.FromArgb(200, 160, 95),
-                ForeColor = Color.FromArgb(245, 230, 200),
+                BackColor = BtnDefault,
+                ForeColor = ChromeTextColor,
                 Font = new Font(Strings.q(), 10f, FontStyle.Bold),
                 FlatStyle = FlatStyle.Flat,
                 UseVisualStyleBackColor = false,
@@ -427,13 +427,13 @@ namespace SolraVan
             {
                 if (btnInstall.Enabled)
                 {
-                    btnInstall.BackColor = Color.FromArgb(180, 140, 80);
-                    btnInstall.ForeColor = Color.FromArgb(245, 230, 200);
+                    btnInstall.BackColor = BtnDefaultHover;
+                    btnInstall.ForeColor = ChromeTextColor;
                 }
             };
             btnInstall.MouseLeave += (s, e) =>
             {
-                if (btnInstall.Enabled) { btnInstall.BackColor = Color.FromArgb(200, 160, 95); btnInstall.ForeColor = Color.FromArgb(245, 230, 200); }
+                if (btnInstall.Enabled) { btnInstall.BackColor = BtnDefault; btnInstall.ForeColor = ChromeTextColor; }
             };
 
             btnPlay = new Button
@@ -441,8 +441,8 @@ namespace SolraVan
                 Text = Strings.aB(),
                 Location = new Point(336, 598),
                 Size = new Size(140, 46),
-                BackColor = Color.FromArgb(111, 138, 79),
-                ForeColor = Color.FromArgb(245, 230, 200),
+                BackColor = BtnPositive,
+                ForeColor = ChromeTextColor,
                 Font = new Font(Strings.q(), 10f, FontStyle.Bold),
                 FlatStyle = FlatStyle.Flat,
                 UseVisualStyleBackColor = false,
@@ -455,11 +455,11 @@ namespace SolraVan
             btnPlay.Click += BtnPlay_Click;
             btnPlay.MouseEnter += (s, e) =>
             {
-                if (btnPlay.Enabled) { btnPlay.BackColor = Color.FromArgb(95, 122, 68); btnPlay.ForeColor = Color.FromArgb(245, 230, 200); }
+                if (btnPlay.Enabled) { btnPlay.BackColor = BtnPositiveHover; btnPlay.ForeColor = ChromeTextColor; }
             };
             btnPlay.MouseLeave += (s, e) =>
             {
-                if (btnPlay.Enabled) { btnPlay.BackColor = Color.FromArgb(111, 138, 79); btnPlay.ForeColor = Color.FromArgb(245, 230, 200); }
+                if (btnPlay.Enabled) { btnPlay.BackColor = BtnPositive; btnPlay.ForeColor = ChromeTextColor; }
             };
 
             btnDisableMods = new Button
@@ -467,8 +467,8 @@ namespace SolraVan
                 Text = Strings.aC(),
                 Location = new Point(673, 598),
                 Size = new Size(140, 46),
-                BackColor = Color.FromArgb(168, 90, 58),
-                ForeColor = Color.FromArgb(245, 230, 200),
+                BackColor = BtnDestructive,
+                ForeColor = ChromeTextColor,
                 Font = new Font(Strings.q(), 10f, FontStyle.Bold),
                 FlatStyle = FlatStyle.Flat,
                 UseVisualStyleBackColor = false,
@@ -484,22 +484,22 @@ namespace SolraVan
             {
                 if (btnDisableMods.Enabled)
                 {
-                    btnDisableMods.BackColor = Color.FromArgb(147, 75, 47);
-                    btnDisableMods.ForeColor = Color.FromArgb(245, 230, 200);
+                    btnDisableMods.BackColor = BtnDestructiveHover;
+                    btnDisableMods.ForeColor = ChromeTextColor;
                 }
             };
             btnDisableMods.MouseLeave += (s, e) =>
             {
                 if (btnDisableMods.Enabled)
                 {
-                    btnDisableMods.BackColor = Color.FromArgb(168, 90, 58);
-                    btnDisableMods.ForeColor = Color.FromArgb(245, 230, 200);
+                    btnDisableMods.BackColor = BtnDestructive;
+                    btnDisableMods.ForeColor = ChromeTextColor;
                 }
             };
 
             AutoScaleDimensions = new SizeF(7F, 15F);
             AutoScaleMode = AutoScaleMode.Font;
-            BackColor = Color.FromArgb(33, 27, 20);
+            BackColor = BgColor;
             ClientSize = new Size(827, 658);
             FormBorderStyle = FormBorderStyle.None;
             Margin = new System.Windows.Forms.Padding(4, 3, 4, 3);
