@@ -127,7 +127,9 @@ namespace SolraVan.Tests
             {
                 var buttons = dialog.Controls.OfType<Button>().ToList();
                 var answer = Answers.Count > 0 ? Answers.Dequeue() : "OK";
-                Dialogs.Add(dialog.Text);
+                // Counted once its loop has returned: Mono runs timers and awaits inside that loop and loses a close made there.
+                var title = dialog.Text;
+                dialog.HandleDestroyed += (s, e) => Dialogs.Add(title);
                 buttons.First(b => b.Text.Replace("&", "") == answer).PerformClick();
             }
         }
