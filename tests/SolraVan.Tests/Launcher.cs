@@ -144,7 +144,12 @@ namespace SolraVan.Tests
         public void Dispose()
         {
             if (server != null && !server.HasExited) server.Kill();
-            Directory.Delete(Root, true);
+            // The games that a test started may still be writing into the folder.
+            for (var i = 0; ; i++)
+            {
+                try { Directory.Delete(Root, true); return; }
+                catch (IOException) when (i < 20) { Thread.Sleep(100); }
+            }
         }
     }
 }
