@@ -19,7 +19,8 @@ namespace SolraVan.Tests
                 await Launcher.StatusShown(form);
                 Launcher.Find<Button>(form, Strings.aa()).PerformClick();
                 await Launcher.Until(() => File.Exists(launched) && File.ReadAllLines(launched).Length == 2);
-                Assert.Matches(@"\[\d\d:\d\d:\d\d\] " + Regex.Escape(Strings.aO()) + "$", Launcher.Find<RichTextBox>(form, Strings.Y()).Text);
+                // The start's update check may log after it.
+                Assert.Matches(new Regex(@"\[\d\d:\d\d:\d\d\] " + Regex.Escape(Strings.aO()) + "$", RegexOptions.Multiline), Launcher.Find<RichTextBox>(form, Strings.Y()).Text);
             });
 
             Assert.Equal(new[] { launcher.GameDir, Strings.an() }, File.ReadAllLines(launched));
